@@ -208,6 +208,8 @@ namespace AutoBuildingRepair
         void OnGUI()
         {
             if (!_isListening) return;
+            // The same grace as in Update, or a key pressed right after the click is taken here.
+            if (Time.unscaledTime - _startTime < 0.08f) return;
 
             Event e = Event.current;
             if (e != null && e.isKey && e.type == EventType.KeyDown)

@@ -297,7 +297,7 @@ namespace AutoBuildingRepair
             // 180-wide container.
             inputBg.AddComponent<LayoutElement>().flexibleWidth = 1;
 
-            string currentVal = entry.BoxedValue?.ToString() ?? "";
+            string currentVal = Convert.ToString(entry.BoxedValue, System.Globalization.CultureInfo.InvariantCulture);
             Text txt = MakeText("Text", inputBg.transform, currentVal, 14, Color.white);
             txt.alignment = TextAnchor.MiddleCenter;
 
@@ -324,7 +324,7 @@ namespace AutoBuildingRepair
                 }
                 // Always rewrites the field from the stored value, so rejected or clamped input
                 // shows what was actually kept.
-                inputField.text = entry.BoxedValue?.ToString() ?? "";
+                inputField.text = Convert.ToString(entry.BoxedValue, System.Globalization.CultureInfo.InvariantCulture);
             });
 
             GameObject stepperCol = MakeRect("StepperCol", container.transform, Color.clear);
@@ -348,7 +348,7 @@ namespace AutoBuildingRepair
             // Reset uses this to show the new value. The input field does not follow BoxedValue by
             // itself.
             return () => {
-                inputField.text = entry.BoxedValue?.ToString() ?? "";
+                inputField.text = Convert.ToString(entry.BoxedValue, System.Globalization.CultureInfo.InvariantCulture);
             };
         }
 
