@@ -113,21 +113,18 @@ public class WorkbenchTests : HostTest
     {
         WearNTear piece = World.AddPiece("wall", new Vector3(3f, 0f, 0f), 50f);
         World.HoldUse();
-        World.Run(1f);
-        Clock(1.1);
-        World.Run(1f);
-        Assert.Equal(50f, World.Health(piece));
+        void HealthAt(double days, float health)
+        {
+            Clock(days);
+            World.Run(1f);
+            Assert.Equal(health, World.Health(piece));
+        }
 
-        Clock(1.3);
-        World.Run(1f);
-        Assert.Equal(100f, World.Health(piece));
+        HealthAt(1.1, 50f);
+        HealthAt(1.3, 100f);
         piece.GetComponent<ZNetView>().GetZDO().Set(ZDOVars.s_health, 50f);
-        Clock(1.6);
-        World.Run(1f);
-        Assert.Equal(50f, World.Health(piece));
-        Clock(2.4);
-        World.Run(1f);
-        Assert.Equal(100f, World.Health(piece));
+        HealthAt(1.6, 50f);
+        HealthAt(2.4, 100f);
     }
 
     [Fact]

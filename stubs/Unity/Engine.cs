@@ -84,7 +84,7 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => s_keysDown.Contains(key);
     }
 
-    public enum EventType { KeyDown, KeyUp, Repaint }
+    public enum EventType { KeyDown, Repaint }
 
     public class Event
     {
@@ -92,13 +92,13 @@ namespace UnityEngine
 
         public EventType type;
         public KeyCode keyCode;
-        public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
+        public bool isKey => type == EventType.KeyDown;
     }
 
     public static class Screen
     {
-        public static int width { get; set; } = 1920;
-        public static int height { get; set; } = 1080;
+        public static int width => 1920;
+        public static int height => 1080;
     }
 
     public static class PlayerPrefs

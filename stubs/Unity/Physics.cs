@@ -30,7 +30,7 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        private static readonly string[] s_layers = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "character", "piece", "piece_nonsolid", "static_solid", "Default_small", "item", "terrain" };
+        private static readonly string[] s_layers = { "Default", "", "", "", "", "UI", "piece", "piece_nonsolid", "static_solid", "Default_small" };
 
         public static int NameToLayer(string layerName) => Array.IndexOf(s_layers, layerName);
 

@@ -19,8 +19,6 @@ namespace UnityEngine
         public static Vector2 one => new Vector2(1f, 1f);
 
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-
-        public override string ToString() => $"({x}, {y})";
     }
 
     public struct Vector3
@@ -101,11 +99,11 @@ namespace UnityEngine
         public static int Max(int a, int b) => a > b ? a : b;
     }
 
-    public enum FindObjectsSortMode { None, InstanceID }
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum HorizontalWrapMode { Wrap, Overflow }
+    public enum FindObjectsSortMode { None }
+    public enum RenderMode { ScreenSpaceOverlay, WorldSpace }
+    public enum FontStyle { Normal, Bold }
+    public enum TextAnchor { MiddleLeft, MiddleCenter }
+    public enum HorizontalWrapMode { Overflow, Wrap }
 
     public enum KeyCode
     {

@@ -16,14 +16,7 @@ namespace UnityEngine
         public int sortingOrder;
     }
 
-    public class Font : Object
-    {
-        public Font() { }
-        public Font(string name)
-        {
-            this.name = name;
-        }
-    }
+    public class Font : Object { }
 
     public static class Resources
     {
