@@ -318,8 +318,9 @@ namespace AutoBuildingRepair
                 else if (entry.SettingType == typeof(float))
                 {
                     // Parses with the invariant culture, so "2.5" is read the same on every system
-                    // locale. The stepper writes its text back with the same culture.
-                    if (float.TryParse(val, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out float f))
+                    // locale, and a comma is no thousands separator, so "2,5" is rejected, not read
+                    // as 25. The stepper writes its text back with the same culture.
+                    if (float.TryParse(val, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f))
                         entry.BoxedValue = Mathf.Max(0, f);
                 }
                 // Always rewrites the field from the stored value, so rejected or clamped input

@@ -56,6 +56,8 @@ public class MenuTests : HostTest
             Assert.Equal(2.5f, Plugin.RepairRadius.Value);
             radius.onEndEdit.Invoke(radius.text);
             Assert.Equal(2.5f, Plugin.RepairRadius.Value);
+            radius.onEndEdit.Invoke("2,5");
+            Assert.Equal(2.5f, Plugin.RepairRadius.Value);
         }
         finally
         {
