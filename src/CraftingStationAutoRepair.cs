@@ -308,10 +308,10 @@ namespace AutoBuildingRepair {
                 // on one peer.
                 if (!nview.IsOwner()) continue;
 
-                float intervalHours = zdo.GetFloat(IntervalKey, Plugin.RepairInterval.Value);
-                if (float.IsNaN(intervalHours) || float.IsInfinity(intervalHours)) continue;
+                float intervalSeconds = zdo.GetFloat(IntervalKey, Plugin.RepairInterval.Value);
+                if (float.IsNaN(intervalSeconds) || float.IsInfinity(intervalSeconds)) continue;
                 
-                if (intervalHours > 0f) {
+                if (intervalSeconds > 0f) {
                     long lastRepairMs = zdo.GetLong(LastRepairKey, -1L);
                     // A missing or future timestamp, for example after the world time moved back,
                     // is reset to now instead of triggering a repair.
@@ -323,7 +323,7 @@ namespace AutoBuildingRepair {
                     double elapsedMs = currentTotalMs - lastRepairMs;
                     // The interval is read as seconds: 30 gives 30,000 ms. Anything under one
                     // second is clamped to 1000 ms.
-                    double intervalMs = Math.Max(1000.0, intervalHours * 1000.0);
+                    double intervalMs = Math.Max(1000.0, intervalSeconds * 1000.0);
 
                     if (elapsedMs >= intervalMs) {
                         zdo.Set(LastRepairKey, currentTotalMs);
