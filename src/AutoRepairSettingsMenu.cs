@@ -203,30 +203,30 @@ namespace AutoBuildingRepair
             // controls line up at the right edge.
             label.gameObject.AddComponent<LayoutElement>().flexibleWidth = 1;
 
-            Action localizedRefresh = null;
+            Action refreshAction = null;
 
             if (entry.SettingType == typeof(bool))
             {
-                localizedRefresh = CreateBoolToggle(row.transform, (ConfigEntry<bool>)entry);
+                refreshAction = CreateBoolToggle(row.transform, (ConfigEntry<bool>)entry);
             }
             else if (entry.SettingType == typeof(KeyCode))
             {
-                localizedRefresh = CreateKeybindButton(row.transform, entry);
+                refreshAction = CreateKeybindButton(row.transform, entry);
             }
             else if (entry.SettingType == typeof(float) || entry.SettingType == typeof(int))
             {
-                localizedRefresh = CreateInputField(row.transform, entry);
+                refreshAction = CreateInputField(row.transform, entry);
             }
 
             // The refresh is kept in _uiRefreshCallbacks and also passed to the reset button. A
             // null refresh means the reset changes the value without updating any widget.
-            if (localizedRefresh != null)
+            if (refreshAction != null)
             {
-                _uiRefreshCallbacks.Add(localizedRefresh);
+                _uiRefreshCallbacks.Add(refreshAction);
             }
 
             // Reset Button
-            CreateResetButton(row.transform, entry, localizedRefresh);
+            CreateResetButton(row.transform, entry, refreshAction);
         }
 
         private static Action CreateBoolToggle(Transform parent, ConfigEntry<bool> entry)
