@@ -504,7 +504,7 @@ namespace AutoBuildingRepair
             Font[] fonts = UnityEngine.Object.FindObjectsByType<Font>(FindObjectsSortMode.None);
             foreach (Font f in fonts)
             {
-                if (f != null && (f.name.Contains("Averia")))
+                if (f != null && f.name.Contains("Averia"))
                 {
                     return f;
                 }
